@@ -34,5 +34,20 @@ namespace PriraTor.Tests
             Assert.Equal(new[] { "a.txt", "sub/b.txt", "sub/deep/c.txt" }, zip.FileNames.OrderBy(n => n));
             Assert.Equal(new[] { "sub/", "sub/deep/" }, zip.FolderNames.OrderBy(n => n));
         }
+
+        [Fact]
+        public void ExtractZipToDirectory_RestoresSubfolders()
+        {
+            var zip_path = Path.Combine(_folder, "out.zip");
+            var target = Path.Combine(_folder, "out");
+            ZipUtil.CreateZipFromDirectory(MakeTree(), zip_path);
+
+            ZipUtil.ExtractZipToDirectory(zip_path, target);
+
+            Assert.Equal("a", File.ReadAllText(Path.Combine(target, "a.txt")));
+            Assert.Equal("b", File.ReadAllText(Path.Combine(target, "sub", "b.txt")));
+            Assert.Equal("c", File.ReadAllText(Path.Combine(target, "sub", "deep", "c.txt")));
+            Assert.Equal(5, Directory.EnumerateFileSystemEntries(target, "*", SearchOption.AllDirectories).Count());
+        }
     }
 }

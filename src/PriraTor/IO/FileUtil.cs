@@ -141,7 +141,8 @@ namespace PriraTor.IO
         /// </summary>
         public static DateTime? GetCreationDateTime(string path)
         {
-            if (path == null) return null;
+            // File.GetCreationTime gives 1601-01-01 rather than throwing for a missing file.
+            if (path == null || !File.Exists(path)) return null;
 
             try
             {

@@ -28,9 +28,9 @@ namespace PriraTor.IO
             if (!PathUtil.IsPathTooLong(file_path))
                 return file_path;
 
-            // The trailing backslash is included in the directory length, so the limit check below
+            // The trailing separator is included in the directory length, so the limit check below
             // already allows for the separator.
-            var directory_path = PathUtil.GetDirectoryNameAllowingInvalidCharacters(file_path) + "\\";
+            var directory_path = PathUtil.GetDirectoryNameAllowingInvalidCharacters(file_path) + Path.DirectorySeparatorChar;
             var filename = Path.GetFileNameWithoutExtension(file_path);
             var file_extension = Path.GetExtension(file_path);
             // Add 1 to account for path_folder_separator between path_folder and path_filename:
@@ -40,7 +40,7 @@ namespace PriraTor.IO
             if (max_filename_length <= 0)
                 throw new PathTooLongException("Unable to shorten long file path, folder component is too long");
             // The extension is always kept in full, so only the base filename is truncated. For
-            // example, with a 200 character folder plus backslash and a ".pdf" extension, 260 -
+            // example, with a 200 character folder plus separator and a ".pdf" extension, 260 -
             // 201 - 1 - 4 = 54 characters remain for the base name.
             max_filename_length -= file_extension.Length;
             if (max_filename_length <= 0)

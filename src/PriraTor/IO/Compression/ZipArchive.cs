@@ -300,9 +300,9 @@ namespace PriraTor.IO.Compression {
 			foreach (var entry in Archive.Entries.Where(entry => {
 				return entry.FullName.StartsWith(name, StringComparison.CurrentCultureIgnoreCase);
 			})) {
-				// Entry names keep their folder part, converted to backslashes so a trailing one
-				// marks a directory below.
-				var relative_path = entry.FullName.Substring(name.Length).Replace('/', '\\');
+				// Entry names keep their folder part, converted to the platform's separator so a
+				// trailing one marks a directory below.
+				var relative_path = entry.FullName.Substring(name.Length).Replace('/', Path.DirectorySeparatorChar);
 				if (!string.IsNullOrEmpty(relative_path)) {
 					var target_path = relative_path.Length > 0 ? PathUtil.Combine(path, relative_path) : path;
 					// Rejects entries whose names contain ".." or rooted paths that would land
@@ -310,7 +310,8 @@ namespace PriraTor.IO.Compression {
 					if (!IsWithinFolder(path, target_path)) {
 						throw new InvalidDataException("Entry '" + entry.FullName + "' would be extracted outside of the target folder");
 					}
-					if (target_path.EndsWith("\\")) {
+					// Combine trims the trailing separator, so it is looked for on relative_path.
+					if (relative_path.EndsWith("" + Path.DirectorySeparatorChar)) {
 						// Directory...
 						var directory_info = new DirectoryInfo(target_path);
 						if (!directory_info.Exists) {
