@@ -66,8 +66,9 @@ namespace PriraTor.Tests
             using (var zip = Open(ZipArchiveMode.Create))
                 zip.AddFolder(source);
 
-            Assert.All(EntryNames(), name => Assert.StartsWith("in/", name));
-            Assert.Contains("in/sub/deep/c.txt", EntryNames());
+            var names = EntryNames();
+            Assert.All(names, name => Assert.StartsWith("in/", name));
+            Assert.Contains("in/sub/deep/c.txt", names);
         }
 
         [Fact]
