@@ -72,6 +72,25 @@ namespace PriraTor.Tests
         }
 
         [Fact]
+        public void AddFolderContents_OfARelativePath_NamesEntriesFromTheFolder()
+        {
+            var source = Path.GetRelativePath(Directory.GetCurrentDirectory(), MakeTree());
+            using (var zip = Open(ZipArchiveMode.Create))
+                zip.AddFolderContents(source, "top");
+
+            Assert.Equal(new[] { "top/", "top/a.txt", "top/sub/", "top/sub/b.txt", "top/sub/deep/", "top/sub/deep/c.txt" }, EntryNames());
+        }
+
+        [Fact]
+        public void AddFile_OfAMissingFile_ThrowsAndLeavesNoEntry()
+        {
+            using (var zip = Open(ZipArchiveMode.Create))
+                Assert.Throws<FileNotFoundException>(() => zip.AddFile(Path.Combine(_folder, "missing.txt")));
+
+            Assert.Empty(EntryNames());
+        }
+
+        [Fact]
         public void AddFileAndExtractFileProgress_EndWith100ForEachFile()
         {
             var source = MakeTree();

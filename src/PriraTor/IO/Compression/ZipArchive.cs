@@ -82,10 +82,13 @@ namespace PriraTor.IO.Compression {
 			if (file_info == null) {
 				file_info = new FileInfo(path);
 			}
-			var entry = Archive.CreateEntry(name_in_archive, CompressionLevel);
-			entry.LastWriteTime = new DateTimeOffset(file_info.LastWriteTime);
+			ZipArchiveEntry entry = null;
 			// FileShare.None makes this throw if another process holds the file open.
 			using (var file_stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None)) {
+				// The entry is made only once the file is open, so a file that can't be read leaves
+				// no empty entry behind.
+				entry = Archive.CreateEntry(name_in_archive, CompressionLevel);
+				entry.LastWriteTime = new DateTimeOffset(file_info.LastWriteTime);
 				using (var zip_stream = entry.Open()) {
 					var int_array = new byte[BufferSize];
 					int bytes_read = 0;
@@ -130,9 +133,10 @@ namespace PriraTor.IO.Compression {
 			name_in_archive = PrepareFolderName(name_in_archive);
 			var sub_folders = new Stack<DirectoryInfo>();
 			sub_folders.Push(new DirectoryInfo(path));
-			// base_length includes the trailing separator, so the root folder maps to
-			// name_in_archive itself and, when that is empty, gets no directory entry.
-			var base_length = path.Length;
+			// base_length is taken from the full path, as FullName is, and includes the trailing
+			// separator, so the root folder maps to name_in_archive itself and, when that is empty,
+			// gets no directory entry.
+			var base_length = sub_folders.Peek().FullName.Length;
 			var first_done = false;
 			ZipArchiveEntry result = null;
 			while (sub_folders.Count > 0) {
