@@ -46,6 +46,8 @@ namespace PriraTor.Tests
 
             Assert.Equal(new[] { InFolder("a(2).txt"), InFolder("b(2).txt") },
                 _generator.GenerateVersionedFilePaths(new[] { InFolder("a.txt"), InFolder("b.txt") }));
+            Assert.Equal(new[] { InFolder("c.txt"), InFolder("c(1).txt"), InFolder("c(2).txt") },
+                _generator.GenerateVersionedFilePaths(new[] { InFolder("c.txt"), InFolder("c.txt"), InFolder("c.txt") }));
             Assert.Empty(_generator.GenerateVersionedFilePaths(null));
         }
     }

@@ -71,6 +71,10 @@ namespace PriraTor.IO
                         // The version carries over to the next path, so later paths never use a
                         // lower number than earlier ones in the same pass.
                         subversion = unique_file_path.Version;
+                        // A path already given to an earlier entry is numbered on past it; that
+                        // number is not carried over, so the shared version stays as it was.
+                        for (var duplicate_version = unique_file_path.Version + 1; ouput_file_paths.Take(i).Contains(ouput_file_paths[i]); duplicate_version++)
+                            ouput_file_paths[i] = GenerateUniqueFilePath(input_file_paths[i], SUBVERSION_PREFIX, SUBVERSION_POSTFIX, duplicate_version).Path;
                     }
                 }
 
