@@ -70,11 +70,11 @@ namespace PriraTor.IO.Compression {
 			}
 			FileInfo file_info = null;
 			if (string.IsNullOrEmpty(name_in_archive)) {
-				string _name_in_archive;
+				string correct_case_path;
 				// Case is corrected only when the entry name is taken from the file name, so the
 				// stored name matches the disk's casing.
-				if (PathUtil.TryGetCorrectCase(path, out _name_in_archive)) {
-					path = _name_in_archive;
+				if (PathUtil.TryGetCorrectCase(path, out correct_case_path)) {
+					path = correct_case_path;
 				}
 				file_info = new FileInfo(path);
 				name_in_archive = file_info.Name;
@@ -90,16 +90,16 @@ namespace PriraTor.IO.Compression {
 				entry = Archive.CreateEntry(name_in_archive, CompressionLevel);
 				entry.LastWriteTime = new DateTimeOffset(file_info.LastWriteTime);
 				using (var zip_stream = entry.Open()) {
-					var int_array = new byte[BufferSize];
+					var buffer = new byte[BufferSize];
 					int bytes_read = 0;
 					// long arithmetic: the step is never below PROGRESS_LIMIT, so small files only
 					// get the final 100 report.
 					var progress_limit = Math.Max(PROGRESS_LIMIT, file_stream.Length / 1000);
 					var progress_next = progress_limit;
 					do {
-						bytes_read = file_stream.Read(int_array, 0, int_array.Length);
+						bytes_read = file_stream.Read(buffer, 0, buffer.Length);
 						// The last pass reads 0 bytes and writes nothing, which ends the loop.
-						zip_stream.Write(int_array, 0, bytes_read);
+						zip_stream.Write(buffer, 0, bytes_read);
 						if (AddFileProgress != null && file_stream.Position >= progress_next) {
 							var progress = ((double)file_stream.Position / (double)file_stream.Length) * 100.0;
 							AddFileProgress(progress, name_in_archive, path);
@@ -140,27 +140,27 @@ namespace PriraTor.IO.Compression {
 			var first_done = false;
 			ZipArchiveEntry result = null;
 			while (sub_folders.Count > 0) {
-				var directoryInfo = sub_folders.Pop();
+				var directory_info = sub_folders.Pop();
 				// Zip entries use forward slashes whatever the local separator is.
-				var folder_name = name_in_archive + directoryInfo.FullName.Substring(base_length).Replace('\\', '/');
+				var folder_name = name_in_archive + directory_info.FullName.Substring(base_length).Replace('\\', '/');
 				if (folder_name.Length > 0) {
 					if (!folder_name.EndsWith("/")) {
 						folder_name += "/";
 					}
-					var zipArchiveEntry = CreateDirectoryEntry(folder_name, directoryInfo.LastWriteTime);
+					var folder_entry = CreateDirectoryEntry(folder_name, directory_info.LastWriteTime);
 					// Only the entry for the top folder is returned; it stays null when no name is
 					// given.
 					if (!first_done) {
-						result = zipArchiveEntry;
+						result = folder_entry;
 					}
 				}
 				first_done = true;
 				// folder_name is empty for the root when no name is given, so its files go to the
 				// archive root.
-				foreach (var fileInfo in directoryInfo.EnumerateFiles()) {
-					AddFile(fileInfo.FullName, folder_name + fileInfo.Name);
+				foreach (var file_info in directory_info.EnumerateFiles()) {
+					AddFile(file_info.FullName, folder_name + file_info.Name);
 				}
-				directoryInfo.GetDirectories().Reverse().ToList().ForEach(delegate (DirectoryInfo folder) {
+				directory_info.GetDirectories().Reverse().ToList().ForEach(delegate (DirectoryInfo folder) {
 					sub_folders.Push(folder);
 				});
 			}
@@ -255,7 +255,7 @@ namespace PriraTor.IO.Compression {
 			}
 			using (Stream file_stream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None)) {
 				using (var zip_stream = entry.Open()) {
-					var int_array = new byte[BufferSize];
+					var buffer = new byte[BufferSize];
 					int bytes_read = 0;
 					long total_read = 0L;
 					// entry.Length is the uncompressed size, matching the bytes counted in
@@ -263,8 +263,8 @@ namespace PriraTor.IO.Compression {
 					var progress_limit = Math.Max(PROGRESS_LIMIT, entry.Length / 1000);
 					var progress_next = progress_limit;
 					do {
-						bytes_read = zip_stream.Read(int_array, 0, int_array.Length);
-						file_stream.Write(int_array, 0, bytes_read);
+						bytes_read = zip_stream.Read(buffer, 0, buffer.Length);
+						file_stream.Write(buffer, 0, bytes_read);
 						if (ExtractFileProgress != null) {
 							if ((total_read += bytes_read) >= progress_next) {
 								var progress = ((double)total_read / (double)entry.Length) * 100.0;
@@ -379,10 +379,10 @@ namespace PriraTor.IO.Compression {
 			return name;
 		}
 
-		private bool disposed_;
+		private bool _disposed;
 
 		protected virtual void Dispose(bool disposing) {
-			if (!disposed_) {
+			if (!_disposed) {
 				if (disposing) {
 					Archive?.Dispose();
 					if (_zipFileStream != null) {
@@ -392,7 +392,7 @@ namespace PriraTor.IO.Compression {
 						_zipFileStream.Dispose();
 					}
 				}
-				disposed_ = true;
+				_disposed = true;
 			}
 		}
 
@@ -459,7 +459,7 @@ namespace PriraTor.IO.Compression {
 			public CentralDirectoryRecord(BinaryReader reader) {
 				// The Zip comment length can be arbitrary. Some implementations may include a comment that would erroneously
 				// match the central directory signature. Search backwards to correct this.
-				var wrong_signature = false;
+				var signature_found = false;
 				do {
 					Signature = reader.ReadUInt32();
 					if (Signature != 0x06054B50) {
@@ -478,7 +478,7 @@ namespace PriraTor.IO.Compression {
 					// A true record's comment exactly fills the rest of the stream; then rewind 18
 					// bytes to just after the signature.
 					if (CommentLength == (reader.BaseStream.Length - reader.BaseStream.Position)) {
-						wrong_signature = true;
+						signature_found = true;
 						reader.BaseStream.Seek(-18, SeekOrigin.Current);
 						continue;
 					}
@@ -489,7 +489,7 @@ namespace PriraTor.IO.Compression {
 					} else {
 						throw new InvalidDataException("Parsing failed - Central Directory Record comment appears corrupted");
 					}
-				} while (!wrong_signature);
+				} while (!signature_found);
 				DiskNumber = reader.ReadUInt16();
 				DirectoryStartDiskNumber = reader.ReadUInt16();
 				CurrentDiskRecordCount = reader.ReadUInt16();
