@@ -14,7 +14,7 @@ namespace PriraTor.IO
         /// <summary>
         /// Filename set includes the separators, so they are stripped or replaced in names.
         /// </summary>
-        private static readonly char[] _invalidFileNameChars = Path.GetInvalidFileNameChars().ToArray();
+        private static readonly char[] _invalidFileNameChars = Path.GetInvalidFileNameChars();
         /// <summary>
         /// Path set keeps '\\', '/' and ':' legal so drive letters and separators survive in full
         /// paths.

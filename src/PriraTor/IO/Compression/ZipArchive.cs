@@ -101,7 +101,7 @@ namespace PriraTor.IO.Compression {
 						// The last pass reads 0 bytes and writes nothing, which ends the loop.
 						zip_stream.Write(buffer, 0, bytes_read);
 						if (AddFileProgress != null && file_stream.Position >= progress_next) {
-							var progress = ((double)file_stream.Position / (double)file_stream.Length) * 100.0;
+							var progress = ((double)file_stream.Position / file_stream.Length) * 100.0;
 							AddFileProgress(progress, name_in_archive, path);
 							progress_next += progress_limit;
 						}
@@ -267,7 +267,7 @@ namespace PriraTor.IO.Compression {
 						file_stream.Write(buffer, 0, bytes_read);
 						if (ExtractFileProgress != null) {
 							if ((total_read += bytes_read) >= progress_next) {
-								var progress = ((double)total_read / (double)entry.Length) * 100.0;
+								var progress = ((double)total_read / entry.Length) * 100.0;
 								ExtractFileProgress(progress, entry.Name, path);
 								progress_next += progress_limit;
 							}
@@ -433,9 +433,9 @@ namespace PriraTor.IO.Compression {
 				// Set the directory attribute in each directory record
 				foreach (var file_record in directory_file_records) {
 					// External attributes sit 38 bytes into a central directory file record; their
-					// low byte takes 0x10, the directory flag.
+					// low byte takes the MS-DOS directory flag, 0x10, which FileAttributes.Directory shares.
 					zip_stream.Seek(file_record.RecordOffset + 38, SeekOrigin.Begin);
-					zip_stream.WriteByte(0x10);
+					zip_stream.WriteByte((byte)FileAttributes.Directory);
 				}
 			}
 		}
