@@ -387,11 +387,11 @@ namespace PriraTor.IO
         /// </summary>
         public static string AppendOrReplaceTimestampInFilename(string file_path, DateTime date_time, string date_format = "_yyyyMMdd_HHmmss", string existing_timestamp_regex = "_20\\d{6}_[0-2]\\d([0-5]\\d){2}$")
         {
-            var file_pathname = Path.GetFileNameWithoutExtension(file_path);
+            var filename = Path.GetFileNameWithoutExtension(file_path);
             // Removing any existing timestamp first means a renamed file gets a new timestamp
             // instead of a second one.
-            file_pathname = Regex.Replace(file_pathname, existing_timestamp_regex, string.Empty);
-            file_path = Path.Combine(GetDirectoryNameAllowingInvalidCharacters(file_path), file_pathname + Path.GetExtension(file_path));
+            filename = Regex.Replace(filename, existing_timestamp_regex, string.Empty);
+            file_path = Path.Combine(GetDirectoryNameAllowingInvalidCharacters(file_path), filename + Path.GetExtension(file_path));
             return AppendTextToFilename(file_path, date_time.ToString(date_format));
         }
 

@@ -51,7 +51,7 @@ namespace PriraTor.IO
                     return new List<string>();
 
                 var input_file_paths = file_paths.ToArray();
-                var ouput_file_paths = Enumerable.Repeat<string>(null, input_file_paths.Length).ToList();
+                var output_file_paths = Enumerable.Repeat<string>(null, input_file_paths.Length).ToList();
                 var subversion = 0;
                 // This starts true so the loop runs at least once.
                 var has_subversioned_any_file = true;
@@ -63,7 +63,7 @@ namespace PriraTor.IO
                     for (var i = 0; i < input_file_paths.Length; i++)
                     {
                         var unique_file_path = GenerateUniqueFilePath(input_file_paths[i], SUBVERSION_PREFIX, SUBVERSION_POSTFIX, subversion);
-                        ouput_file_paths[i] = unique_file_path.Path;
+                        output_file_paths[i] = unique_file_path.Path;
                         // Passes repeat until a full pass keeps one shared version number. The
                         // first path is excluded from the check because its version is always
                         // taken on as the starting point for the next path.
@@ -73,12 +73,12 @@ namespace PriraTor.IO
                         subversion = unique_file_path.Version;
                         // A path already given to an earlier entry is numbered on past it; that
                         // number is not carried over, so the shared version stays as it was.
-                        for (var duplicate_version = unique_file_path.Version + 1; ouput_file_paths.Take(i).Contains(ouput_file_paths[i]); duplicate_version++)
-                            ouput_file_paths[i] = GenerateUniqueFilePath(input_file_paths[i], SUBVERSION_PREFIX, SUBVERSION_POSTFIX, duplicate_version).Path;
+                        for (var duplicate_version = unique_file_path.Version + 1; output_file_paths.Take(i).Contains(output_file_paths[i]); duplicate_version++)
+                            output_file_paths[i] = GenerateUniqueFilePath(input_file_paths[i], SUBVERSION_PREFIX, SUBVERSION_POSTFIX, duplicate_version).Path;
                     }
                 }
 
-                return ouput_file_paths;
+                return output_file_paths;
             }
             catch (Exception ex)
             {
